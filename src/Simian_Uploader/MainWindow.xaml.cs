@@ -10,7 +10,6 @@ using SimianUploader.Managers;
 using SimianUploader.Managers.DataManager;
 using Simian_Uploader.Pages;
 using Simian_Uploader.Utils;
-using Simian_Uploader.Windows;
 using SimianUploader.Managers.NetworkManager;
 using Simian_Uploader.Properties;
 using SimianUploader.Utils;

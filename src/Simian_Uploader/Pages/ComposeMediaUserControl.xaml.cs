@@ -1,8 +1,6 @@
-using MahApps.Metro.Controls.Dialogs;
 using Simian_Uploader.Utils;
 using SimianUploader.Helpers;
 using SimianUploader.Managers.DataManager;
-using SimianUploader.Models;
 using System;
 using System.Windows;
 using System.Windows.Controls;

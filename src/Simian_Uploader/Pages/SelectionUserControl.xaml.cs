@@ -43,7 +43,7 @@ namespace Simian_Uploader.Pages
 
             // The update notice stays collapsed unless the check reports that an update is
             // available.
-            if (ServerManager.CheckForBratebexUpdates())
+            if (ServerManager.CheckForRtveUpdates())
             {
                 updateCheckPanel.Visibility = Visibility.Visible;
             }

@@ -189,7 +189,7 @@ namespace Simian_Uploader.Pages
             {
                 DataManager.Instance.processingInProgress = false;
                 MessageBox.Show("Storage limit exceeded. Please contact System Administrator.", "Error", MessageBoxButton.OK, MessageBoxImage.Error);
-                if (IsProjects) { this.Content = new ComposeMediaUserControl(true); } else { this.Content = new ComposeMediaUserControl(); }
+                if (IsProjects) { this.Content = new ComposeMediaUserControl(true, false); } else { this.Content = new ComposeMediaUserControl(); }
             }
         }
 
@@ -640,6 +640,7 @@ namespace Simian_Uploader.Pages
                                     try
                                     {
                                         System.IO.File.Copy(file, filename);
+                                        FileUploadCounter++;
                                     }
                                     catch (System.IO.IOException iox)
                                     {
@@ -649,9 +650,8 @@ namespace Simian_Uploader.Pages
                                             failedToUploadFiles.Add(FilePathsList[i]);
                                         }
                                     }
-                                    // The counter increment and the temp deletion run whether or
-                                    // not the copy succeeded.
-                                    FileUploadCounter++;
+                                    // Only a successful copy is counted; the temp file is deleted
+                                    // either way.
                                     if (FilePathsList[i].IsVideo || FilePathsList[i].IsAudioOnly)
                                     {
                                         if (!string.IsNullOrEmpty(FilePathsList[i].VideoDetail.EncodedVideoPath))
@@ -1070,7 +1070,7 @@ namespace Simian_Uploader.Pages
             {
                 this.Content = new ComposeMediaUserControl(false, true);
             } else {
-                if (IsProjects) { this.Content = new ComposeMediaUserControl(true); } else { this.Content = new ComposeMediaUserControl(); }
+                if (IsProjects) { this.Content = new ComposeMediaUserControl(true, false); } else { this.Content = new ComposeMediaUserControl(); }
             }
         }
     }

@@ -56,7 +56,7 @@ namespace SimianUploader.Managers.NetworkManager
                 byte[] byteArray = Encoding.UTF8.GetBytes(postData);
 
                 // Add the post data to the web request
-                postStream.Write(byteArray, 0, postData.Length);
+                postStream.Write(byteArray, 0, byteArray.Length);
                 postStream.Close();
 
                 return webRequest;

@@ -6,8 +6,8 @@ using System.Text;
 namespace SimianUploader.Managers.NetworkManager
 {
 	/// <summary>
-	/// Builds url-encoded style form bodies. Values are joined as they are, with no escaping, so a
-	/// value containing "&amp;" or "=" changes the parameters the server sees.
+	/// Builds url-encoded form bodies. Each value is escaped, so a value containing "&amp;", "=",
+	/// "+" or "%" reaches the server unchanged.
 	/// </summary>
 	class PostDataFactory
 	{
@@ -55,7 +55,7 @@ namespace SimianUploader.Managers.NetworkManager
 			StringBuilder sb = new StringBuilder();
 			foreach (string key in postParameters.Keys)
 			{
-				sb.Append(key + "=" + postParameters[key] + "&");
+				sb.Append(key + "=" + Uri.EscapeDataString(postParameters[key] ?? "") + "&");
 			}
 
 			// An empty, non-null dictionary would make the length -1 and throw here; every caller
