@@ -5,11 +5,11 @@ namespace SimianUploader.Helpers
     class DialogHelper
     {
         /// <summary>
-        /// A message box with an OK button. It has no owner, so worker threads may call it too.
+        /// A message box. It has no owner, so worker threads may call it too.
         /// </summary>
         public static void ShowMessageDialog(string message)
         {
-            MessageBox.Show(message, "Simian Uploader", MessageBoxButton.OK);
+            MessageBox.Show(message);
         }
     }
 }
