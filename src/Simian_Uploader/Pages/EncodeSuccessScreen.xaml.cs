@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using Simian_Uploader.DTO;
@@ -46,8 +47,13 @@ namespace Simian_Uploader.Pages
             }
         }
 
+        /// <summary>
+        /// The folder is made only by the first copy into it, so it may not exist yet when every
+        /// file failed.
+        /// </summary>
         private void OpenFolderButton_Click(object sender, RoutedEventArgs e)
         {
+            Directory.CreateDirectory(outputDir);
             Process.Start(outputDir);
         }
 
