@@ -1,3 +1,4 @@
+using System.Globalization;
 using Simian_Uploader.DTO;
 using Simian_Uploader.Properties;
 using SimianUploader.Managers.DataManager;
@@ -104,6 +105,25 @@ namespace Simian_Uploader.Tests
             Assert.NotSame(last, reached);
             Assert.Contains("-maxrate " + reached.MaxBitrate + " ", Bitrates(936, 488, 9000000));
             Assert.Equal("-b:v 1000k -minrate 1000k -maxrate 1005k -bufsize 1000k", Bitrates(1280, 720, 1024000));
+        }
+
+        [Fact]
+        public void CommaDecimalRegionReadsAndWritesInvariantNumbers()
+        {
+            CultureInfo previous = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("es-ES");
+                bool isVideo, isAudioOnly;
+                VideoDetail detail = new VideoDetail("{\"streams\":[{\"index\":0,\"codec_type\":\"video\",\"duration\":\"4.000000\"}],\"format\":{\"duration\":\"4.000000\"}}", out isVideo, out isAudioOnly);
+
+                Assert.Equal(4, detail.VideoDuration);
+                Assert.Equal("-b:v 976.5625k -minrate 976.5625k -maxrate 981.5625k -bufsize 976.5625k", Bitrates(1280, 720, 1000000));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         [Fact]

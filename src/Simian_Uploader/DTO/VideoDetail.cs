@@ -2,6 +2,7 @@ using Newtonsoft.Json.Linq;
 using SimianUploader.Helpers;
 using SimianUploader.Managers.DataManager;
 using System;
+using System.Globalization;
 using Simian_Uploader.Utils;
 
 namespace Simian_Uploader.DTO
@@ -104,8 +105,8 @@ namespace Simian_Uploader.DTO
             {
                 LoggingUtils.WriteLogToFile("Original bitrate below 1500k, forcing min bitrate");
                 double newBit = OriginalBitrate / 1024;
-                minBit = Convert.ToString(newBit) + "k";
-                maxBit = Convert.ToString(newBit + 5) + "k";
+                minBit = Convert.ToString(newBit, CultureInfo.InvariantCulture) + "k";
+                maxBit = Convert.ToString(newBit + 5, CultureInfo.InvariantCulture) + "k";
 
             }
             else if (DesiredWidth / DesiredHeight == 16.0 / 9.0)    // selecting decoding values based on 16:9
@@ -191,7 +192,7 @@ namespace Simian_Uploader.DTO
                             double length = 0;
                             // An unparseable stream duration leaves 0. The format duration below
                             // replaces it when present.
-                            double.TryParse(JsonHelper.GetStringValue(curStream, JSON_DURATION, "0"), out length);
+                            double.TryParse(JsonHelper.GetStringValue(curStream, JSON_DURATION, "0"), NumberStyles.Float, CultureInfo.InvariantCulture, out length);
 
                             this.VideoDuration = length;
                             this.VideoWidth = JsonHelper.GetIntValue(curStream, JSON_WIDTH);
@@ -218,7 +219,7 @@ namespace Simian_Uploader.DTO
                 if (format != null && JsonHelper.ContainsKey(format, JSON_DURATION))
                 {
                     double duration = 0;
-                    double.TryParse(JsonHelper.GetStringValue(format, JSON_DURATION, "60"), out duration);
+                    double.TryParse(JsonHelper.GetStringValue(format, JSON_DURATION, "60"), NumberStyles.Float, CultureInfo.InvariantCulture, out duration);
                     this.VideoDuration = duration;
                 }
                 isVideo = isVideoFlag && this.VideoDuration > .5; //a literal webm with 1 frame would have a non-zero duration, so we require a video that's longer than 0.5 seconds
