@@ -105,6 +105,13 @@ namespace Simian_Uploader.Tests
             Assert.NotSame(last, reached);
             Assert.Contains("-maxrate " + reached.MaxBitrate + " ", Bitrates(936, 488, 9000000));
             Assert.Equal("-b:v 1000k -minrate 1000k -maxrate 1005k -bufsize 1000k", Bitrates(1280, 720, 1024000));
+
+            // A video stream that ffprobe gives no bit_rate (Matroska, WebM) takes the profile's rates.
+            bool isVideo, isAudioOnly;
+            VideoDetail noStreamRate = new VideoDetail("{\"streams\":[{\"codec_type\":\"video\",\"width\":1280,\"height\":720}],\"format\":{\"duration\":\"9.0\"}}", out isVideo, out isAudioOnly);
+            noStreamRate.DesiredWidth = 1280;
+            noStreamRate.DesiredHeight = 720;
+            Assert.Equal(Bitrates(1280, 720, 9000000), noStreamRate.getBitrates());
         }
 
         [Fact]

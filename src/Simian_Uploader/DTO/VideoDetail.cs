@@ -100,8 +100,9 @@ namespace Simian_Uploader.DTO
 
             // Sources under 1.5 Mbit/s keep their own rate instead of a profile rate. For example,
             // 1,024,000 bits/s gives "1000k" min and "1005k" max. Values that aren't multiples of
-            // 1024 give fractions, so 1,000,000 gives "976.5625k".
-            if (OriginalBitrate < 1500000)
+            // 1024 give fractions, so 1,000,000 gives "976.5625k". A stream whose probe gave no
+            // bit_rate reads as 0 and takes the profile rate.
+            if (OriginalBitrate > 0 && OriginalBitrate < 1500000)
             {
                 LoggingUtils.WriteLogToFile("Original bitrate below 1500k, forcing min bitrate");
                 double newBit = OriginalBitrate / 1024;

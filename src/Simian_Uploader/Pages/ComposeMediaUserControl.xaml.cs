@@ -97,9 +97,8 @@ namespace Simian_Uploader.Pages
             {
 
             }
-            // Each branch requires the active tab's data to be valid. If it is not, control falls
-            // through to the following branches, and the media library branch is tested whenever
-            // isProject is false, including on the local tab.
+            // Each branch tests only its own tab and requires that tab's data to be valid, so
+            // invalid data on the active tab ends in the message below.
             if (isLocal && LocalEncodePanel.isDataFilledCorrectly())
             {
                 // Replacing this control's Content swaps the whole compose screen for the upload
@@ -119,7 +118,7 @@ namespace Simian_Uploader.Pages
                 DataManager.Instance.previousFolder = selectedFolder;
                 this.Content = new UploadUserControl( ProjectsRightPanel.FilePathsList, ProjectsLeftPanel.GetFolderId(), ProjectsLeftPanel.GetDescription(), ProjectsLeftPanel.GetTags(), ProjectsLeftPanel.GetProjectId () );
              }
-            else if (!isProject && MediaLibraryLeftPanel.isDataFilledCorrectly() && MediaLibraryRightPanel.isDataFilledCorrectly())
+            else if (!isProject && !isLocal && MediaLibraryLeftPanel.isDataFilledCorrectly() && MediaLibraryRightPanel.isDataFilledCorrectly())
             {
 
                 String selectedCategory = MediaLibraryLeftPanel.CategoryComboBox.SelectedValue as String;

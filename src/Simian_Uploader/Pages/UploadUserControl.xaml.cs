@@ -100,6 +100,7 @@ namespace Simian_Uploader.Pages
             this.MediaAttributes = MediaAttributes;
             this.tags = tags;
             this.MediaTypeId = MediaTypeId;
+            this.restoreSession = "";
             this.StillEncoding = false;
             this.failedToUploadFiles = new List<FileToUpload>();
             UploadUrl = ServerConstants.BASE_SIMIAN_URL + ServerConstants.URL_SERVICE_UPLOAD_TO_MEDIA_LIBRARY;
@@ -261,8 +262,17 @@ namespace Simian_Uploader.Pages
                     UpdateEncodeProgressBar(100);
                 }
             }
+            catch (ThreadAbortException)
+            {
+                // Cancel and the end of the run abort this thread; nothing went wrong.
+            }
             catch (Exception ex)
             {
+                // A failure such as a missing ffmpeg is told, and the flag is cleared so the upload
+                // thread makes its last pass and the result screen follows.
+                LoggingUtils.WriteLogToFile("Exception in EncodeVideosInThread: " + ex.Message);
+                new Thread(() => ShowMessageInThread("Ooops! Something went wrong while encoding: " + ex.Message + ". Encoding will be aborted.")).Start();
+                StillEncoding = false;
             }
         }
 

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using Simian_Uploader.DTO;
+using Simian_Uploader.Utils;
 using SimianUploader.Helpers;
 using Microsoft.Win32;
 
@@ -131,15 +132,24 @@ namespace Simian_Uploader.Pages.UserControls
         /// </summary>
         private void WalkDirectory(DirectoryInfo directory)
         {
-            foreach (var e in directory.GetFiles())
+            try
             {
-                AddFileToContainer(e.FullName);
-            }
+                foreach (var e in directory.GetFiles())
+                {
+                    AddFileToContainer(e.FullName);
+                }
 
-            var subDirectories = directory.GetDirectories();
-            foreach (var sub in subDirectories)
+                var subDirectories = directory.GetDirectories();
+                foreach (var sub in subDirectories)
+                {
+                    WalkDirectory(sub);
+                }
+            }
+            catch (UnauthorizedAccessException ex)
             {
-                WalkDirectory(sub);
+                // A folder the user may not read, such as a protected folder or junction, is
+                // skipped and the rest of the batch is still added.
+                LoggingUtils.WriteLogToFile("Skipping folder " + directory.FullName + ": " + ex.Message);
             }
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Windows;
@@ -5,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Win32;
 using Simian_Uploader.DTO;
+using Simian_Uploader.Utils;
 
 namespace Simian_Uploader.Pages.UserControls
 {
@@ -56,14 +58,23 @@ namespace Simian_Uploader.Pages.UserControls
 
         private void WalkDirectory(DirectoryInfo directory, string rootParent)
         {
-            foreach (FileInfo file in directory.GetFiles())
+            try
             {
-                string relativePath = file.FullName.Substring(rootParent.Length).TrimStart('\\').Replace('\\', '/');
-                AddFileToContainer(file.FullName, true, relativePath);
+                foreach (FileInfo file in directory.GetFiles())
+                {
+                    string relativePath = file.FullName.Substring(rootParent.Length).TrimStart('\\').Replace('\\', '/');
+                    AddFileToContainer(file.FullName, true, relativePath);
+                }
+                foreach (DirectoryInfo sub in directory.GetDirectories())
+                {
+                    WalkDirectory(sub, rootParent);
+                }
             }
-            foreach (DirectoryInfo sub in directory.GetDirectories())
+            catch (UnauthorizedAccessException ex)
             {
-                WalkDirectory(sub, rootParent);
+                // A folder the user may not read, such as a protected folder or junction, is
+                // skipped and the rest of the batch is still added.
+                LoggingUtils.WriteLogToFile("Skipping folder " + directory.FullName + ": " + ex.Message);
             }
         }
 
