@@ -37,10 +37,10 @@ namespace Simian_Uploader.DTO
          */
         public static Boolean ContainsFilePath(List<FileToUpload> filelist, string filePath)
         {
-            // Matches when filePath occurs anywhere inside an entry's path, not only on equality,
-            // so a folder path matches every file under it. An empty list returns false.
+            // Matches an entry with the same path only, so a file whose path is part of a listed
+            // one is still added. An empty list returns false.
             for (int i = 0; i < filelist.Count; i++)
-                if (filelist[i].FilePath.Contains(filePath)) return true;
+                if (filelist[i].FilePath.Equals(filePath)) return true;
 
             return false;
         }

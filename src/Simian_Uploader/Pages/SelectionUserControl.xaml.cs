@@ -85,8 +85,7 @@ namespace Simian_Uploader.Pages
 
         private void FinishedDownloadingData(ResponseReceivedEventArgs e)
         {
-            // Any exception in handling the response is swallowed, so a failure here leaves the
-            // screen as it was.
+            // An exception in handling the response is logged and told, and the ring stops.
             try
             {
                 if (!e.isError)
@@ -104,8 +103,11 @@ namespace Simian_Uploader.Pages
                 {
                     DialogHelper.ShowMessageDialog(e.responseObject.ToString());
                 }
-            } catch(Exception)
+            } catch(Exception ex)
             {
+                SelectionProgressRing.IsActive = false;
+                LoggingUtils.WriteLogToFile("Exception in SelectionUserControl.FinishedDownloadingData: " + ex.Message);
+                DialogHelper.ShowMessageDialog(ex.Message);
             }
         }
         

@@ -447,8 +447,13 @@ namespace Simian_Uploader.Pages
 
             // The exit code is not read, so this is the only success test. ffmpeg's last reported
             // time must reach 90% of the probed duration. For example, a 100 s source whose last
-            // progress line shows 85 s counts as failed.
-            if (((fileToEncode.VideoDetail.VideoDuration * 90) / 100) > currentSecond)
+            // progress line shows 85 s counts as failed. A full disk keeps its -1 result, even
+            // when ffmpeg's last progress line came after the error.
+            if (EncodeUnsuccess)
+            {
+                currentSecond = -1.0;
+            }
+            else if (((fileToEncode.VideoDetail.VideoDuration * 90) / 100) > currentSecond)
             {
                 new Thread(() => ShowMessageInThread("Ooops! Something went wrong while encoding video: " + fileToEncode.GetFileName() + ". Encoding will be aborted.")).Start();
                 EncodeUnsuccess = true;
@@ -660,9 +665,9 @@ namespace Simian_Uploader.Pages
                                             failedToUploadFiles.Add(FilePathsList[i]);
                                         }
                                     }
-                                    // Only a successful copy is counted; the temp file is deleted
-                                    // either way.
-                                    if (FilePathsList[i].IsVideo || FilePathsList[i].IsAudioOnly)
+                                    // Only a successful copy is counted and deletes the temp file;
+                                    // after a failed copy the encoded file stays in the temp folder.
+                                    if (!failedToUploadFiles.Contains(FilePathsList[i]))
                                     {
                                         if (!string.IsNullOrEmpty(FilePathsList[i].VideoDetail.EncodedVideoPath))
                                         {
@@ -815,6 +820,7 @@ namespace Simian_Uploader.Pages
                     Stream stream2 = wresp.GetResponseStream();
                     StreamReader reader2 = new StreamReader(stream2);
                     string responseServer = reader2.ReadToEnd();
+                    reader2.Close();
                     LoggingUtils.WriteLogToFile("File uploaded, server response: " + responseServer);
                     // Success is judged by the text "success" appearing anywhere in the response.
                     if (!responseServer.Contains("success"))
@@ -983,6 +989,7 @@ namespace Simian_Uploader.Pages
                     Stream stream2 = wresp.GetResponseStream();
                     StreamReader reader2 = new StreamReader(stream2);
                     string responseServer = reader2.ReadToEnd();
+                    reader2.Close();
                     LoggingUtils.WriteLogToFile("File uploaded, server response: " + responseServer);
                     if (!responseServer.Contains("success"))
                     {

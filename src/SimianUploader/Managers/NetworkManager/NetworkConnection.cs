@@ -108,11 +108,12 @@ namespace SimianUploader.Managers.NetworkManager
                             gZipStream.ReadTimeout = 40000;
                         }
                         streamRead = new StreamReader(gZipStream);
-                        return streamRead.ReadToEnd();
                     }
-                    
-                    Stream responseStream = response.GetResponseStream();
-                    streamRead = new StreamReader(responseStream);
+                    else
+                    {
+                        Stream responseStream = response.GetResponseStream();
+                        streamRead = new StreamReader(responseStream);
+                    }
 
                 }
                 catch (Exception err)
@@ -123,9 +124,14 @@ namespace SimianUploader.Managers.NetworkManager
                     streamRead = new StreamReader(responseStream);
                 }
                 
+                // A read that fails partway is a connection error, not a body to read again.
+                // Closing the reader closes the response and frees its connection.
                 if (streamRead != null)
                 {
-                    return streamRead.ReadToEnd();
+                    using (streamRead)
+                    {
+                        return streamRead.ReadToEnd();
+                    }
                 }
 
                 return null;
