@@ -1,4 +1,5 @@
 using Simian_Uploader.Utils;
+using SimianUploader.Constants;
 using SimianUploader.Helpers;
 using SimianUploader.Managers.DataManager;
 using System;
@@ -54,25 +55,26 @@ namespace Simian_Uploader.Pages
         }
 
         /// <summary>
-        /// 0 unlocks both tabs, 2 only the media library, 1 only projects. 3 shows a dialog and
-        /// unlocks nothing, and any other value silently unlocks nothing.
+        /// Full unlocks both tabs, MediaLibraryOnly only the media library, ProjectsOnly only
+        /// projects. PermissionDenied shows a dialog and unlocks nothing, and any other value
+        /// silently unlocks nothing.
         /// </summary>
         private void UpdateScreenByPermission(int permission)
         {
-            if (permission == 0)
+            if (permission == (int)PermissionConstants.PermissionCode.Full)
             {
                 MediaLibraryImageButton.IsEnabled = true;
                 ProjectsImageButton.IsEnabled = true;
             }
-            else if (permission == 2)
+            else if (permission == (int)PermissionConstants.PermissionCode.MediaLibraryOnly)
             {
                 MediaLibraryImageButton.IsEnabled = true;
             }
-            else if (permission == 1)
+            else if (permission == (int)PermissionConstants.PermissionCode.ProjectsOnly)
             {
                 ProjectsImageButton.IsEnabled = true;
             }
-            else if (permission == 3)
+            else if (permission == (int)PermissionConstants.PermissionCode.PermissionDenied)
             {
                 DialogHelper.ShowMessageDialog("Sorry, you don't have permission to access this feature.");
             }

@@ -59,46 +59,45 @@ namespace SimianUploader.Managers.NetworkManager
             // can arrive.
             RequestID = RequestIdGenerator.Next();
             LaunchRequest(ServerConstants.BASE_SIMIAN_URL + ServerConstants.URL_SERVICE_AUTHENTICATION,
-                PostDataFactory.SignInFactory(username, password), currentUserControl, ResponseReceived, 0, RequestID);
+                PostDataFactory.SignInFactory(username, password), currentUserControl, ResponseReceived, BackgroundWorkerType.SIGN_IN, RequestID);
         }
 
         public static void LaunchMediaLibraryCategoriesRequest(string token, ResponseReceivedEventHandler ResponseReceived, UserControl currentUserControl, out int RequestID)
         {
             RequestID = RequestIdGenerator.Next();
             LaunchRequest(ServerConstants.BASE_SIMIAN_URL + ServerConstants.URL_SERVICE_GET_MEDIA_LIBRARY_CATEGORIES,
-                PostDataFactory.GetMediaLibraryCategoriesFactory(token), currentUserControl, ResponseReceived, 1, RequestID);
+                PostDataFactory.GetMediaLibraryCategoriesFactory(token), currentUserControl, ResponseReceived, BackgroundWorkerType.GET_MEDIA_LIBRARY, RequestID);
         }
 
         public static void LaunchMediaLibraryCreditListRequest(string token, string CategoryId, ResponseReceivedEventHandler ResponseReceived, UserControl currentUserControl, out int RequestID)
         {
             RequestID = RequestIdGenerator.Next();
-            // Shares the categories endpoint. Only the post data and worker type 2 set it apart.
+            // Shares the categories endpoint. Only the post data and the worker type set it apart.
             LaunchRequest(ServerConstants.BASE_SIMIAN_URL + ServerConstants.URL_SERVICE_GET_MEDIA_LIBRARY_CATEGORIES,
-                PostDataFactory.GetMediaLibraryCreditsFactory(token, CategoryId), currentUserControl, ResponseReceived, 2, RequestID);
+                PostDataFactory.GetMediaLibraryCreditsFactory(token, CategoryId), currentUserControl, ResponseReceived, BackgroundWorkerType.GET_MEDIA_LIBRARY_CREDITS, RequestID);
         }
 
         public static void LaunchProjectListRequest(string token, ResponseReceivedEventHandler ResponseReceived, UserControl currentUserControl, out int RequestID)
         {
             RequestID = RequestIdGenerator.Next();
             LaunchRequest(ServerConstants.BASE_SIMIAN_URL + ServerConstants.URL_SERVICE_GET_MEDIA_LIBRARY_CATEGORIES,
-                PostDataFactory.GetProjectListFactory(token), currentUserControl, ResponseReceived, 3, RequestID);
+                PostDataFactory.GetProjectListFactory(token), currentUserControl, ResponseReceived, BackgroundWorkerType.GET_PROJECT_LIST, RequestID);
         }
 
         public static void LaunchProjectFolderListRequest(string token, string ProjectId, ResponseReceivedEventHandler ResponseReceived, UserControl currentUserControl, out int RequestID)
         {
             RequestID = RequestIdGenerator.Next();
             LaunchRequest(ServerConstants.BASE_SIMIAN_URL + ServerConstants.URL_SERVICE_GET_MEDIA_LIBRARY_CATEGORIES,
-                PostDataFactory.GetProjectFoldersFactory(token, ProjectId), currentUserControl, ResponseReceived, 4, RequestID);
+                PostDataFactory.GetProjectFoldersFactory(token, ProjectId), currentUserControl, ResponseReceived, BackgroundWorkerType.GET_PROJECT_FOLDERS_LIST, RequestID);
         }
 
 
         public static void GetUserPermissionsRequest(string token, string UserID, ResponseReceivedEventHandler ResponseReceived, UserControl currentUserControl, out int RequestID)
         {
             RequestID = RequestIdGenerator.Next();
-            // Worker type 5 is skipped here. Type 6 must match what the parser expects for
-            // permissions.
+            // The worker type must match what the parser expects for permissions.
             LaunchRequest(ServerConstants.BASE_SIMIAN_URL + ServerConstants.URL_SERVICE_GET_USER_PERMISSIONS,
-                PostDataFactory.GetPermissionsFactory(token, UserID), currentUserControl, ResponseReceived, 6, RequestID);
+                PostDataFactory.GetPermissionsFactory(token, UserID), currentUserControl, ResponseReceived, BackgroundWorkerType.GET_PERMISSION, RequestID);
 
         }
 
