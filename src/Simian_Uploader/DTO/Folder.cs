@@ -63,7 +63,7 @@ namespace Simian_Uploader.DTO
         /// </summary>
         /// <param name="jsonArray"></param>
         /// <returns></returns>
-        public static List<Folder> getMediaAttributeTypeFromArray(JArray jsonArray)
+        public static List<Folder> getFoldersFromArray(JArray jsonArray)
         {
             List<Folder> folders = new List<Folder>();
             try

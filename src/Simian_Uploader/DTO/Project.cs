@@ -26,18 +26,18 @@ namespace Simian_Uploader.DTO
         /// Keeps only entries whose status is exactly "Active". An exception stops the loop and
         /// returns what was gathered so far, and a null array returns an empty list.
         /// </summary>
-        public static List<Project> getMediaAttributeTypeFromArray(JArray jsonArray)
+        public static List<Project> getProjectsFromArray(JArray jsonArray)
         {
-            List<Project> mediaAttributeTypes = new List<Project>();
+            List<Project> projects = new List<Project>();
             try
             {
                 for (int i = 0; i < jsonArray.Count; i++)
                 {
-                    JObject jAttribute = JsonHelper.GetJsonObjectFromArray(jsonArray, i);
-                    if (JsonHelper.GetStringValue(jAttribute, "status") != null &&
-                        JsonHelper.GetStringValue(jAttribute, "status").Equals("Active"))
+                    JObject jProject = JsonHelper.GetJsonObjectFromArray(jsonArray, i);
+                    if (JsonHelper.GetStringValue(jProject, "status") != null &&
+                        JsonHelper.GetStringValue(jProject, "status").Equals("Active"))
                     {
-                        mediaAttributeTypes.Add(new Project(jAttribute));
+                        projects.Add(new Project(jProject));
                     }
                 }
             }
@@ -45,7 +45,7 @@ namespace Simian_Uploader.DTO
             {
 
             }
-            return mediaAttributeTypes;
+            return projects;
         }
 
         /// <summary>

@@ -62,7 +62,7 @@ namespace SimianUploader.Managers.NetworkManager
 						return e;
 					}
 
-					e.responseObject = Project.getMediaAttributeTypeFromArray(JsonHelper.GetJsonArray((JObject)e.responseObject, JSON_KEY_PROJECTS));
+					e.responseObject = Project.getProjectsFromArray(JsonHelper.GetJsonArray((JObject)e.responseObject, JSON_KEY_PROJECTS));
 
 					return e;
 				case BackgroundWorkerType.GET_PROJECT_FOLDERS_LIST:
@@ -72,7 +72,7 @@ namespace SimianUploader.Managers.NetworkManager
 						return e;
 					}
 
-					e.responseObject = Folder.getMediaAttributeTypeFromArray(JsonHelper.GetJsonArray((JObject)e.responseObject, JSON_KEY_PROJECT_CATEGORY));
+					e.responseObject = Folder.getFoldersFromArray(JsonHelper.GetJsonArray((JObject)e.responseObject, JSON_KEY_PROJECT_CATEGORY));
 
 					return e;
 				// Tags are parsed with the folder parser under the "project_category" key, so a
@@ -84,7 +84,7 @@ namespace SimianUploader.Managers.NetworkManager
 						return e;
 					}
 
-					e.responseObject = Folder.getMediaAttributeTypeFromArray(JsonHelper.GetJsonArray((JObject)e.responseObject, JSON_KEY_PROJECT_CATEGORY));
+					e.responseObject = Folder.getFoldersFromArray(JsonHelper.GetJsonArray((JObject)e.responseObject, JSON_KEY_PROJECT_CATEGORY));
 
 					return e;
 				// Permissions skip the failure check and get the root element, or null when the
