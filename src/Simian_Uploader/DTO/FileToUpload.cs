@@ -69,7 +69,7 @@ namespace Simian_Uploader.DTO
         /// Get the name of the file without its extension
         /// </summary>
         /// <returns></returns>
-        public string GetFileNameWithoutExtention()
+        public string GetFileNameWithoutExtension()
         {
             string returnName = GetFileName();
             try

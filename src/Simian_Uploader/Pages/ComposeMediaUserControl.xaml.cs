@@ -148,7 +148,7 @@ namespace Simian_Uploader.Pages
             BitmapImage localImg = new BitmapImage(new Uri("/Images/tab_desktop_.png", UriKind.Relative));
             LocalImageButton.Source = localImg;
             ProjectsGrid.Visibility = Visibility.Visible;
-            MediaLirbaryGrid.Visibility = Visibility.Hidden;
+            MediaLibraryGrid.Visibility = Visibility.Hidden;
             LocalEncodeGrid.Visibility = Visibility.Hidden;
         }
 
@@ -163,7 +163,7 @@ namespace Simian_Uploader.Pages
             BitmapImage localImg = new BitmapImage(new Uri("/Images/tab_desktop_.png", UriKind.Relative));
             LocalImageButton.Source = localImg;
             ProjectsGrid.Visibility = Visibility.Hidden;
-            MediaLirbaryGrid.Visibility = Visibility.Visible;
+            MediaLibraryGrid.Visibility = Visibility.Visible;
             LocalEncodeGrid.Visibility = Visibility.Hidden;
         }
 
@@ -178,7 +178,7 @@ namespace Simian_Uploader.Pages
             BitmapImage localImg = new BitmapImage(new Uri("/Images/tab_desktop.png", UriKind.Relative));
             LocalImageButton.Source = localImg;
             ProjectsGrid.Visibility = Visibility.Hidden;
-            MediaLirbaryGrid.Visibility = Visibility.Hidden;
+            MediaLibraryGrid.Visibility = Visibility.Hidden;
             LocalEncodeGrid.Visibility = Visibility.Visible;
         }
 

@@ -122,7 +122,7 @@ namespace Simian_Uploader.Pages
             prj_uploadingImage.Visibility = System.Windows.Visibility.Hidden;
             local_uploadingImage.Visibility = System.Windows.Visibility.Visible;
             uploadedStackPanel.Visibility = System.Windows.Visibility.Hidden;
-            UploadProgessBar.Visibility = System.Windows.Visibility.Hidden;
+            UploadProgressBar.Visibility = System.Windows.Visibility.Hidden;
             ProgressStackPanel.Margin = new Thickness(-23.0, 40.0, 0.0, 0.0);
         }
 
@@ -304,11 +304,11 @@ namespace Simian_Uploader.Pages
                 // A setting of "M4A" gives AAC in .m4a. Any other value gives MP3.
                 if (Properties.Settings.Default.AudioFormat == "M4A")
                 {
-                    OutputVideoPath = TmpPath + fileToEncode.GetFileNameWithoutExtention() + ".m4a";
+                    OutputVideoPath = TmpPath + fileToEncode.GetFileNameWithoutExtension() + ".m4a";
                 }
                 else
                 {
-                    OutputVideoPath = TmpPath + fileToEncode.GetFileNameWithoutExtention() + ".mp3";
+                    OutputVideoPath = TmpPath + fileToEncode.GetFileNameWithoutExtension() + ".mp3";
                 }
                 LoggingUtils.WriteLogToFile("Audio only: " + OutputVideoPath);
             }
@@ -316,12 +316,12 @@ namespace Simian_Uploader.Pages
             {
                 // The _proxy suffix is used because this encode is uploaded next to the kept
                 // original.
-                OutputVideoPath = TmpPath + fileToEncode.GetFileNameWithoutExtention() + "_proxy.mp4";
+                OutputVideoPath = TmpPath + fileToEncode.GetFileNameWithoutExtension() + "_proxy.mp4";
                 LoggingUtils.WriteLogToFile("Preserving original, proxyfile: " + OutputVideoPath);
             }
             else
             {
-                OutputVideoPath = TmpPath + fileToEncode.GetFileNameWithoutExtention() + ".mp4";
+                OutputVideoPath = TmpPath + fileToEncode.GetFileNameWithoutExtension() + ".mp4";
             }
             if (fileToEncode.IsAudioOnly)
             {
@@ -1070,7 +1070,7 @@ namespace Simian_Uploader.Pages
                 {
                     progress = 100;
                 }
-                UploadProgessBar.PercentWithAnimation = progress;
+                UploadProgressBar.PercentWithAnimation = progress;
                 UploadPercentTextBlock.Text = progress + "%";
             });
         }

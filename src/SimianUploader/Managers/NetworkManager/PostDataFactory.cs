@@ -15,7 +15,7 @@ namespace SimianUploader.Managers.NetworkManager
 		public const string PARAMETER_USERNAME = "connect_un";
 		public const string PARAMETER_PASSWORD = "connect_pw";
 		public const string PARAMETER_OUTPUTFORMAT = "output_format";
-		public const string VAUE_OUTPUTFORMAT = "json";
+		public const string VALUE_OUTPUTFORMAT = "json";
 		private const string PARAMETER_SECTION = "section";
 		private const string VALUE_MEDIA_TYPE = "media_type";
 		public const string PARAMETER_AUTH_TOKEN = "auth_token";
@@ -71,7 +71,7 @@ namespace SimianUploader.Managers.NetworkManager
 			                           {
 											{PARAMETER_USERNAME,username},
 											{PARAMETER_PASSWORD,password},
-											{PARAMETER_OUTPUTFORMAT,VAUE_OUTPUTFORMAT}
+											{PARAMETER_OUTPUTFORMAT,VALUE_OUTPUTFORMAT}
 			                           }); 
 		}
 
@@ -81,7 +81,7 @@ namespace SimianUploader.Managers.NetworkManager
 			                           {
 											{PARAMETER_SECTION,VALUE_MEDIA_TYPE},
 											{PARAMETER_AUTH_TOKEN,token},
-											{PARAMETER_OUTPUTFORMAT,VAUE_OUTPUTFORMAT}
+											{PARAMETER_OUTPUTFORMAT,VALUE_OUTPUTFORMAT}
 			                           }); 
 		}
 
@@ -91,7 +91,7 @@ namespace SimianUploader.Managers.NetworkManager
 			                           {
 											{PARAMETER_SECTION,VALUE_PROJECT_LIST},
 											{PARAMETER_AUTH_TOKEN,token},
-											{PARAMETER_OUTPUTFORMAT,VAUE_OUTPUTFORMAT}
+											{PARAMETER_OUTPUTFORMAT,VALUE_OUTPUTFORMAT}
 			                           }); 
 		}
 
@@ -106,7 +106,7 @@ namespace SimianUploader.Managers.NetworkManager
 											{PARAMETER_WHERE,VALUE_WHERE+id},
 											{PARAMETER_ORDERBY,VALUE_ORDERBY},
 											{PARAMETER_AUTH_TOKEN,token},
-											{PARAMETER_OUTPUTFORMAT,VAUE_OUTPUTFORMAT}
+											{PARAMETER_OUTPUTFORMAT,VALUE_OUTPUTFORMAT}
 			                           }); 
 		}
 
@@ -118,7 +118,7 @@ namespace SimianUploader.Managers.NetworkManager
 											{PARAMETER_WHERE,VALUE_SECTION_PROJECT_WHERE+id},
 											{PARAMETER_ORDERBY,VALUE_ORDERBY},
 											{PARAMETER_AUTH_TOKEN,token},
-											{PARAMETER_OUTPUTFORMAT,VAUE_OUTPUTFORMAT}
+											{PARAMETER_OUTPUTFORMAT,VALUE_OUTPUTFORMAT}
 			                           }); 
 		}
 
@@ -130,7 +130,7 @@ namespace SimianUploader.Managers.NetworkManager
 											{PARAMETER_WHERE,VALUE_TAGS_WHERE+id},
 											{PARAMETER_ORDERBY,VALUE_TAGS_ORDERBY},
 											{PARAMETER_AUTH_TOKEN,token},
-											{PARAMETER_OUTPUTFORMAT,VAUE_OUTPUTFORMAT}
+											{PARAMETER_OUTPUTFORMAT,VALUE_OUTPUTFORMAT}
 			                           }); 
 		}
 
@@ -167,7 +167,7 @@ namespace SimianUploader.Managers.NetworkManager
 			{
 				dictionary.Add(PARAMETER_TAGS, tags);
 			}
-            dictionary.Add(PARAMETER_OUTPUTFORMAT, VAUE_OUTPUTFORMAT);
+            dictionary.Add(PARAMETER_OUTPUTFORMAT, VALUE_OUTPUTFORMAT);
 			return GetPostBodyAsString(dictionary);
 		}
 		#endregion upload_file_post_data
@@ -178,7 +178,7 @@ namespace SimianUploader.Managers.NetworkManager
 			                           {
 											{PARAMETER_USER_ID,userId},
 											{PARAMETER_AUTH_TOKEN,token},
-											{PARAMETER_OUTPUTFORMAT,VAUE_OUTPUTFORMAT}
+											{PARAMETER_OUTPUTFORMAT,VALUE_OUTPUTFORMAT}
 			                           });
         }
     }
