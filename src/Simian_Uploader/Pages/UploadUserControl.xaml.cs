@@ -343,11 +343,11 @@ namespace Simian_Uploader.Pages
                 // For example, width 854 with a 4:3 source gives 854/1.333 = 640.5, then 640.5/2 +
                 // 0.5 = 320.75, truncated to 320, times 2 = 640. yadif deinterlaces, and faststart
                 // moves the index to the front of the file.
-                startInfo.Arguments = "-i \"" + fileToEncode.FilePath + "\" -filter_complex \"" + fileToEncode.VideoDetail.AudioStreams + " amerge=inputs=" + fileToEncode.VideoDetail.AudioStreamCount + "\" -q:v 1 " + fileToEncode.VideoDetail.getBitrates() + " -vcodec libx264 -pix_fmt yuv410p -vf \"[in]scale=" + fileToEncode.VideoDetail.DesiredWidth + ":trunc(ow/a/2+0.5)*2[middle];[middle]yadif[out]\" -movflags faststart -c:a aac -q:a 1 -y ";
+                startInfo.Arguments = "-i \"" + fileToEncode.FilePath + "\" -filter_complex \"" + fileToEncode.VideoDetail.AudioStreams + " amerge=inputs=" + fileToEncode.VideoDetail.AudioStreamCount + "\" -q:v 1 " + fileToEncode.VideoDetail.getBitrates() + " -vcodec libx264 -pix_fmt yuv420p -vf \"[in]scale=" + fileToEncode.VideoDetail.DesiredWidth + ":trunc(ow/a/2+0.5)*2[middle];[middle]yadif[out]\" -movflags faststart -c:a aac -q:a 1 -y ";
             }
             else
             {
-                startInfo.Arguments = "-i \"" + fileToEncode.FilePath + "\" -q:v 1 " + fileToEncode.VideoDetail.getBitrates() + " -vcodec libx264 -pix_fmt yuv410p -vf \"[in]scale=" + fileToEncode.VideoDetail.DesiredWidth + ":trunc(ow/a/2+0.5)*2[middle];[middle]yadif[out]\" -movflags faststart -c:a aac -q:a 1 -max_muxing_queue_size 9999 -y ";
+                startInfo.Arguments = "-i \"" + fileToEncode.FilePath + "\" -q:v 1 " + fileToEncode.VideoDetail.getBitrates() + " -vcodec libx264 -pix_fmt yuv420p -vf \"[in]scale=" + fileToEncode.VideoDetail.DesiredWidth + ":trunc(ow/a/2+0.5)*2[middle];[middle]yadif[out]\" -movflags faststart -c:a aac -q:a 1 -max_muxing_queue_size 9999 -y ";
             }
             // tv/mpeg maps to limited range (1) and pc/jpeg to full range (2). Any other value
             // adds no option.
