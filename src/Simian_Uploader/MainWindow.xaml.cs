@@ -46,8 +46,7 @@ namespace Simian_Uploader
 
 		        if (DataManager.Instance.CurrentUser == null)
 		        {
-		            var loginUserControl = new LoginUserControl();
-		            Content = loginUserControl;
+		            Content = new LoginUserControl();
 		        }
 		        else
 		        {
@@ -57,8 +56,7 @@ namespace Simian_Uploader
 		            ServerConstants.BASE_SIMIAN_URL = ServerConstants.BASE_HTTPS_PREFIX +
 		                                              ServerConstants.BASE_HTTP_USER_URL;
 
-		            var selectionUserControl = new SelectionUserControl();
-		            Content = selectionUserControl;
+		            Content = new SelectionUserControl();
 		        }
             }
 		    catch (Exception err)

@@ -141,12 +141,9 @@ namespace Simian_Uploader.Pages
             isLocal = false;
             // Images ending in an underscore mark a tab as inactive, and those without one mark it
             // as active. Here projects is shown active while the other two are shown inactive.
-            BitmapImage img = new BitmapImage(new Uri("/Images/projects_tab_.png", UriKind.Relative));
-            ProjectsImageButton.Source = img;
-            BitmapImage mediaImg = new BitmapImage(new Uri("/Images/media_library_tab_.png", UriKind.Relative));
-            MediaLibraryImageButton.Source = mediaImg;
-            BitmapImage localImg = new BitmapImage(new Uri("/Images/tab_desktop_.png", UriKind.Relative));
-            LocalImageButton.Source = localImg;
+            ProjectsImageButton.Source = new BitmapImage(new Uri("/Images/projects_tab_.png", UriKind.Relative));
+            MediaLibraryImageButton.Source = new BitmapImage(new Uri("/Images/media_library_tab_.png", UriKind.Relative));
+            LocalImageButton.Source = new BitmapImage(new Uri("/Images/tab_desktop_.png", UriKind.Relative));
             ProjectsGrid.Visibility = Visibility.Visible;
             MediaLibraryGrid.Visibility = Visibility.Hidden;
             LocalEncodeGrid.Visibility = Visibility.Hidden;
@@ -156,12 +153,9 @@ namespace Simian_Uploader.Pages
         {
             isProject = false;
             isLocal = false;
-            BitmapImage img = new BitmapImage(new Uri("/Images/projects_tab.png", UriKind.Relative));
-            ProjectsImageButton.Source = img;
-            BitmapImage mediaImg = new BitmapImage(new Uri("/Images/media_library_tab.png", UriKind.Relative));
-            MediaLibraryImageButton.Source = mediaImg;
-            BitmapImage localImg = new BitmapImage(new Uri("/Images/tab_desktop_.png", UriKind.Relative));
-            LocalImageButton.Source = localImg;
+            ProjectsImageButton.Source = new BitmapImage(new Uri("/Images/projects_tab.png", UriKind.Relative));
+            MediaLibraryImageButton.Source = new BitmapImage(new Uri("/Images/media_library_tab.png", UriKind.Relative));
+            LocalImageButton.Source = new BitmapImage(new Uri("/Images/tab_desktop_.png", UriKind.Relative));
             ProjectsGrid.Visibility = Visibility.Hidden;
             MediaLibraryGrid.Visibility = Visibility.Visible;
             LocalEncodeGrid.Visibility = Visibility.Hidden;
@@ -171,12 +165,9 @@ namespace Simian_Uploader.Pages
         {
             isProject = false;
             isLocal = true;
-            BitmapImage img = new BitmapImage(new Uri("/Images/projects_tab.png", UriKind.Relative));
-            ProjectsImageButton.Source = img;
-            BitmapImage mediaImg = new BitmapImage(new Uri("/Images/media_library_tab_.png", UriKind.Relative));
-            MediaLibraryImageButton.Source = mediaImg;
-            BitmapImage localImg = new BitmapImage(new Uri("/Images/tab_desktop.png", UriKind.Relative));
-            LocalImageButton.Source = localImg;
+            ProjectsImageButton.Source = new BitmapImage(new Uri("/Images/projects_tab.png", UriKind.Relative));
+            MediaLibraryImageButton.Source = new BitmapImage(new Uri("/Images/media_library_tab_.png", UriKind.Relative));
+            LocalImageButton.Source = new BitmapImage(new Uri("/Images/tab_desktop.png", UriKind.Relative));
             ProjectsGrid.Visibility = Visibility.Hidden;
             MediaLibraryGrid.Visibility = Visibility.Hidden;
             LocalEncodeGrid.Visibility = Visibility.Visible;

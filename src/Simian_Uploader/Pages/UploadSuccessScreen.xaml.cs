@@ -80,7 +80,7 @@ namespace Simian_Uploader.Pages
 
         private TextBlock CreateTBByName(String name)
         {
-            TextBlock newEntry = new TextBlock()
+            return new TextBlock()
             {
                 Text = name,
                 FontSize = 16,
@@ -89,7 +89,6 @@ namespace Simian_Uploader.Pages
                 Margin = new Thickness(0, 4, 0, 0),
                 Foreground = ColorUtils.getColorFromRGB(0,168,235)
             };
-            return newEntry;
         }
 
         private void BackToHomeButton_Click_1(object sender, RoutedEventArgs e)

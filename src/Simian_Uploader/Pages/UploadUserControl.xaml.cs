@@ -419,7 +419,7 @@ namespace Simian_Uploader.Pages
                             // Batch-wide percentage: seconds of earlier files plus the position in
                             // this one, over the total. For example, 120 s done plus 30 s into
                             // this file, out of 300 s, gives 50%.
-                            int progress = (int)((EncodedLength + currentSecond) * (double)100 / videosLength);
+                            int progress = (int)((EncodedLength + currentSecond) * 100 / videosLength);
                             UpdateEncodeProgressBar(progress);
                         }
                     }
@@ -431,7 +431,7 @@ namespace Simian_Uploader.Pages
                         {
                             failedToUploadFiles.Add(fileToEncode);
                         }
-                        currentSecond = -1.0; //Not enough size rean
+                        currentSecond = -1.0; // Not enough space
                     }
                 }
             };
